@@ -1,5 +1,6 @@
 using Zalvotia.Ics.Grouting.Clients;
 using Zalvotia.Ics.Grouting.Enums;
+using Zalvotia.Ics.Grouting.Localization;
 using Zalvotia.Ics.Grouting.Records.Dtos;
 using Zalvotia.Ics.Grouting.Records.Etos;
 using Microsoft.AspNetCore.Authorization;
@@ -44,6 +45,7 @@ namespace Zalvotia.Ics.Grouting.Records
             _repository = repository;
             _detailRepository = detailRepository;
             _clientRepository = clientRepository;
+            LocalizationResource = typeof(GroutingResource);
         }
 
         protected override async Task<IQueryable<GroutingRecord>> CreateFilteredQueryAsync(GroutingRecordPagedAndSortedResultRequestDto input)

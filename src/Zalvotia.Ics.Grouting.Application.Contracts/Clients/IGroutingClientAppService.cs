@@ -1,0 +1,7 @@
+using Volo.Abp.Application.Services;
+
+namespace Zalvotia.Ics.Grouting.Clients;
+
+public interface IGroutingClientAppService : IApplicationService
+{
+}
