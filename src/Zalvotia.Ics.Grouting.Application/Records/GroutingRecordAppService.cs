@@ -103,6 +103,7 @@ namespace Zalvotia.Ics.Grouting.Records
                 {
                     record = MapToEntity(input);
                     record.TenantId = CurrentTenant.Id;
+                    record.ClientId = client.Id;
                     isNew = true;
                 }
                 else
@@ -179,7 +180,7 @@ namespace Zalvotia.Ics.Grouting.Records
 
         public virtual Task<PagedResultDto<GroutingRecordDto>> GetAlertListAsync(PagedAndSortedResultRequestDto input)
         {
-            return Task.FromResult(new PagedResultDto<GroutingRecordDto>());
+            return GetListAsync(new() { OnlyAlarm = true, SkipCount = input.SkipCount, MaxResultCount = input.MaxResultCount });
         }
 
         public virtual async Task<List<GroutingRecordReportDto>> GetReportListAsync()
@@ -197,9 +198,9 @@ namespace Zalvotia.Ics.Grouting.Records
                 {
                     Day = tempTime,
                 };
-                var range = await _repository.AsyncExecuter.CountAsync(queryable);
+                var range = await _repository.AsyncExecuter.CountAsync(queryable.Where(x => x.AlarmState == GroutingAlarmState.Normal));
                 dto.QualifiedCount = range;
-                dto.UnQualifiedCount = 0;
+                dto.UnQualifiedCount = await _repository.AsyncExecuter.CountAsync(queryable) - range;
                 dto.Count = dto.QualifiedCount + dto.UnQualifiedCount;
                 res.Add(dto);
                 tempTime = tempTime.AddDays(1);

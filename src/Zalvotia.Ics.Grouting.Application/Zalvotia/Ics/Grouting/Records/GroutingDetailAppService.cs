@@ -60,6 +60,7 @@ public class GroutingDetailAppService :
                 {
                     DeviceNo = input.DeviceNo,
                     BridgeNo = input.BridgeNo,
+                    ClientId = client.Id,
                     RecordTime = input.BeginTime,
                 };
 
