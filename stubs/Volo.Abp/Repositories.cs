@@ -1,4 +1,4 @@
-// Stand-in for ABP's repositories over EF Core; with no unit of work, each change is saved at once.
+// Stand-in for ABP's repositories over EF Core; each change is saved at once.
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Volo.Abp.Domain.Entities;

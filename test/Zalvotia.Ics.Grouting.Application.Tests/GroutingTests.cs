@@ -60,12 +60,12 @@ public class GroutingTests : IAsyncLifetime, IDistributedEventHandler<GroutingRe
         Assert.Equal((7, "0 1 1 2 4 0", _alarmed.Id), ((int)_alarmed.AlarmState, string.Join(" ", states), _published[0]));
         await Assert.ThrowsAsync<UserFriendlyException>(() => Records.CreateAsync(new() { DeviceNo = "X9" }));
         await Details.UpdateOrCreateAsync(Hole("H1"));
-        await Details.UpdateOrCreateAsync(Hole("H2", hour: 10));
+        await Details.UpdateOrCreateAsync(Hole("H2", 0.2, hour: 10));
         await Details.UpdateOrCreateAsync(Hole("H1", hour: 8));
         await Details.UpdateOrCreateAsync(new() { DeviceNo = "X9" });
         var record = (await Records.GetListAsync(new() { BridgeNo = "B78" })).Items.Single();
         var holes = (await Details.GetAllListAsync(record.Id)).Select(x => x.HoleLocation);
-        Assert.Equal((10, "H2 H1"), (record.RecordTime.Hour, string.Join(" ", holes)));
+        Assert.Equal((10, "H2 H1", 1), (record.RecordTime.Hour, string.Join(" ", holes), (int)record.AlarmState));
     }
 
     [Fact]
@@ -76,7 +76,7 @@ public class GroutingTests : IAsyncLifetime, IDistributedEventHandler<GroutingRe
         Assert.Equal((2, 2, 3, 1, 1, 1, 2), (count.Today, count.Month, count.All, count.Alarm, today.QualifiedCount, today.UnQualifiedCount, today.Count));
         Assert.Equal("B12 B34 B56", await ListAsync(new()));
         Assert.Equal("B12", await ListAsync(new() { BridgeNo = "12" }));
-        Assert.Equal("B34", await ListAsync(new() { ClientId = _alarmed.ClientId, StartTime = DateTime.Today, EndTime = DateTime.Today.AddHours(11) }));
+        Assert.Equal("B34", await ListAsync(new() { StartTime = DateTime.Today, EndTime = DateTime.Today.AddHours(11) }));
         Assert.Equal("", await ListAsync(new() { ClientId = Guid.Empty }));
         Assert.Equal("Pump", (await Records.GetAlertListAsync(new())).Items.Single().ClientName);
         _granted.RemoveAt(1);

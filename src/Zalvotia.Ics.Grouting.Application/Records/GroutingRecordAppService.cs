@@ -156,7 +156,7 @@ namespace Zalvotia.Ics.Grouting.Records
             }
         }
 
-        GroutingAlarmState GetAlarmState(GroutingDetail detail, GroutingClient client)
+        internal static GroutingAlarmState GetAlarmState(GroutingDetail detail, GroutingClient client)
         {
             var res = GroutingAlarmState.Normal;
             if (((client.MinWaterBinderRatio > 0d && detail.WaterBinderRatio < client.MinWaterBinderRatio)

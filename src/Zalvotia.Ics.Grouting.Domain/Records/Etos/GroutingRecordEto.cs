@@ -12,6 +12,4 @@ public class GroutingRecordEto
 
 public class GroutingDetailEto
 {
-    public Guid Id { get; set; }
-    public GroutingAlarmState AlarmState { get; set; }
 }

@@ -80,6 +80,7 @@ public class GroutingDetailAppService :
             {
                 model = ObjectMapper.Map<CreateGroutingDetailDto, GroutingDetail>(input);
                 model.RecordId = record.Id;
+                record.AlarmState |= model.AlarmState = GroutingRecordAppService.GetAlarmState(model, client);
                 model = await _repository.InsertAsync(model, autoSave: true);
 
                 details.Add(model);
