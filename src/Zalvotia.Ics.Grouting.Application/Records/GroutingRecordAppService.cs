@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Authorization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
@@ -96,7 +95,6 @@ namespace Zalvotia.Ics.Grouting.Records
 
             using (CurrentTenant.Change(client.TenantId))
             {
-                var mutex = new Mutex();
                 var isNew = false;
                 var record = await _repository.GetAsync(input.DeviceNo, input.BridgeNo);
                 if (record == null)
