@@ -22,6 +22,4 @@ public class GroutingClientRepository(GroutingDbContext dbContext)
     : EfCoreRepository<GroutingDbContext, GroutingClient, Guid>(dbContext), IGroutingClientRepository
 {
     public Task<GroutingClient> GetAsync(string deviceNo) => DbSet.FirstOrDefaultAsync(x => x.DeviceNo == deviceNo);
-
-    public Task<string[]> GetDeviceNoArrayAsync() => DbSet.Select(x => x.DeviceNo).ToArrayAsync();
 }

@@ -185,7 +185,6 @@ namespace Zalvotia.Ics.Grouting.Records
         {
             var beginTime = DateTime.Today.AddMonths(-1);
             var endTime = DateTime.Today;
-            var deviceNos = await _clientRepository.GetDeviceNoArrayAsync();
             var query = await _repository.GetQueryableAsync();
             var res = new List<GroutingRecordReportDto>();
             var tempTime = beginTime;

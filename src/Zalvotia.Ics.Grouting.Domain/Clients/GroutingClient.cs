@@ -18,5 +18,4 @@ public class GroutingClient : Entity<Guid>
 public interface IGroutingClientRepository : IRepository<GroutingClient, Guid>
 {
     Task<GroutingClient> GetAsync(string deviceNo);
-    Task<string[]> GetDeviceNoArrayAsync();
 }
