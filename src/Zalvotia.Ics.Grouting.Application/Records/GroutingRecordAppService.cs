@@ -157,8 +157,8 @@ namespace Zalvotia.Ics.Grouting.Records
         internal static GroutingAlarmState GetAlarmState(GroutingDetail detail, GroutingClient client)
         {
             var res = GroutingAlarmState.Normal;
-            if (((client.MinWaterBinderRatio > 0d && detail.WaterBinderRatio < client.MinWaterBinderRatio)
-                || (client.MaxWaterBinderRatio > 0d && detail.WaterBinderRatio > client.MaxWaterBinderRatio)))
+            if ((client.MinWaterBinderRatio > 0d && detail.WaterBinderRatio < client.MinWaterBinderRatio)
+                || (client.MaxWaterBinderRatio > 0d && detail.WaterBinderRatio > client.MaxWaterBinderRatio))
             {
                 res |= GroutingAlarmState.WaterBinderRatio;
             }
@@ -195,9 +195,8 @@ namespace Zalvotia.Ics.Grouting.Records
                 {
                     Day = tempTime,
                 };
-                var range = await _repository.AsyncExecuter.CountAsync(queryable.Where(x => x.AlarmState == GroutingAlarmState.Normal));
-                dto.QualifiedCount = range;
-                dto.UnQualifiedCount = await _repository.AsyncExecuter.CountAsync(queryable) - range;
+                dto.QualifiedCount = await _repository.AsyncExecuter.CountAsync(queryable.Where(x => x.AlarmState == GroutingAlarmState.Normal));
+                dto.UnQualifiedCount = await _repository.AsyncExecuter.CountAsync(queryable) - dto.QualifiedCount;
                 dto.Count = dto.QualifiedCount + dto.UnQualifiedCount;
                 res.Add(dto);
                 tempTime = tempTime.AddDays(1);
@@ -217,14 +216,13 @@ namespace Zalvotia.Ics.Grouting.Records
             var today = DateTime.Today;
             var monthFirstDay = today.AddDays(1 - today.Day);
             var query = await _repository.GetQueryableAsync();
-            var res = new GroutingRecordCountDto
+            return new GroutingRecordCountDto
             {
                 Today = await _repository.AsyncExecuter.CountAsync(query.Where(x => x.RecordTime >= today)),
                 Month = await _repository.AsyncExecuter.CountAsync(query.Where(x => x.RecordTime >= monthFirstDay)),
                 All = await _repository.AsyncExecuter.CountAsync(query),
                 Alarm = await _repository.AsyncExecuter.CountAsync(query.Where(x => x.AlarmState != GroutingAlarmState.Normal)),
             };
-            return res;
         }
 
         public virtual async Task<string> CheckAlarmStateAsync(Guid clientId)
